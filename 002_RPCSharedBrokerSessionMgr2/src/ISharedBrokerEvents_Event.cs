@@ -1,0 +1,30 @@
+namespace RPCSharedBrokerSessionMgr2 {
+    using System.Runtime.InteropServices;
+
+    /// <summary>
+    /// Container class for event. Users need to hook events on implementation class of this interface
+    /// to received events from the implementing COM object.
+    /// </summary>
+    [ComVisible(false), InterfaceType(ComInterfaceType.InterfaceIsIUnknown), TypeLibType(TypeLibTypeFlags.FHidden)]
+    public interface ISharedBrokerEvents_Event {
+        event ISharedBrokerEvents_OnLogoutEventHandler OnLogout;
+
+        event ISharedBrokerEvents_OnRpcCallRecordedEventHandler OnRpcCallRecorded;
+
+        /// <summary>
+        /// Handlers must assign pidOUT, clientAddressOUT and mOUT before returning, since C#
+        /// requires every out parameter to be set; connIdOUT is ref and may be left as received.
+        /// </summary>
+        event ISharedBrokerEvents_OnClientConnectEventHandler OnClientConnect;
+
+        event ISharedBrokerEvents_OnClientDisconnectEventHandler OnClientDisconnect;
+
+        event ISharedBrokerEvents_OnContextChangedEventHandler OnContextChanged;
+
+        event ISharedBrokerEvents_OnRPCBFailureEventHandler OnRPCBFailure;
+
+        event ISharedBrokerEvents_OnLoginErrorEventHandler OnLoginError;
+
+        event ISharedBrokerEvents_OnConnectionDroppedEventHandler OnConnectionDropped;
+    }
+}
