@@ -5,15 +5,15 @@ namespace RPCSharedBrokerSessionMgr2 {
     /// Container class for event. Users need to hook events on implementation class of this interface
     /// to received events from the implementing COM object.
     /// </summary>
-    [ComVisible(false), InterfaceType(ComInterfaceType.InterfaceIsIUnknown), TypeLibType(TypeLibTypeFlags.FHidden)]
+    [ComVisible(false), InterfaceType(ComInterfaceType.InterfaceIsIUnknown), TypeLibType(TypeLibTypeFlags.FHidden), ComEventInterface(typeof(ISharedBrokerEvents), typeof(ISharedBrokerEvents_EventProvider))]
     public interface ISharedBrokerEvents_Event {
         event ISharedBrokerEvents_OnLogoutEventHandler OnLogout;
 
         event ISharedBrokerEvents_OnRpcCallRecordedEventHandler OnRpcCallRecorded;
 
         /// <summary>
-        /// Handlers must assign pidOUT, clientAddressOUT and mOUT before returning, since C#
-        /// requires every out parameter to be set; connIdOUT is ref and may be left as received.
+        /// Handlers receive the client's unique id and whether its connection is new, shared or
+        /// for debugging.
         /// </summary>
         event ISharedBrokerEvents_OnClientConnectEventHandler OnClientConnect;
 

@@ -132,5 +132,13 @@ namespace RPCSharedBrokerSessionMgr2
         public virtual extern ISharedBrokerErrorCode GetRpcClientIdFromHistory([In] int uniqueRpcId, out int UniqueClientId, [MarshalAs(UnmanagedType.BStr)] out string ClientName);
         [MethodImpl(MethodImplOptions.InternalCall), DispId(20)]
         public virtual extern ISharedBrokerErrorCode GetConnectedClientCount(out int connectedClientCount);
+        public virtual extern event ISharedBrokerEvents_OnLogoutEventHandler OnLogout;
+        public virtual extern event ISharedBrokerEvents_OnRpcCallRecordedEventHandler OnRpcCallRecorded;
+        public virtual extern event ISharedBrokerEvents_OnClientConnectEventHandler OnClientConnect;
+        public virtual extern event ISharedBrokerEvents_OnClientDisconnectEventHandler OnClientDisconnect;
+        public virtual extern event ISharedBrokerEvents_OnContextChangedEventHandler OnContextChanged;
+        public virtual extern event ISharedBrokerEvents_OnRPCBFailureEventHandler OnRPCBFailure;
+        public virtual extern event ISharedBrokerEvents_OnLoginErrorEventHandler OnLoginError;
+        public virtual extern event ISharedBrokerEvents_OnConnectionDroppedEventHandler OnConnectionDropped;
     }
 }
