@@ -8,7 +8,7 @@ namespace RPCSharedBrokerSessionMgr2 {
     /// check for Success (value 1).
     /// </summary>
     [ComImport]
-    [TypeLibType(4160)]
+    [TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FDispatchable)]
     [Guid("64EC6737-8EA5-4D4C-A352-BE6BA4005A2E")]
     public interface ISharedBroker {
         /// <summary>

@@ -8,7 +8,7 @@ namespace RPCSharedBrokerSessionMgr2
     /// Event sink interface, called late-bound through IDispatch. Methods are matched by DispId,
     /// not by their order, so changing an id here breaks delivery of that event.
     /// </summary>
-    [ComImport, Guid("4674BFED-16D6-470F-9559-D81A7E08947C"), TypeLibType((short) 0x1000), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    [ComImport, Guid("4674BFED-16D6-470F-9559-D81A7E08947C"), TypeLibType(TypeLibTypeFlags.FDispatchable), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     public interface ISharedBrokerEvents
     {
         [DispId(1)]
