@@ -114,21 +114,17 @@ namespace RPCSharedBrokerSessionMgr2
         public virtual extern ISharedBrokerErrorCode GetActiveBrokerConnectionIndexCount(out int connectionIndexCount);
         [MethodImpl(MethodImplOptions.InternalCall), DispId(15)]
         public virtual extern ISharedBrokerErrorCode GetActiveBrokerConnectionInfo([In] int connectionIndex, [MarshalAs(UnmanagedType.BStr)] out string connectedServerIp, out int connectedServerPort, [MarshalAs(UnmanagedType.BStr)] out string lastContext);
-        /// <summary>
-        /// DispIds from here on are written in hex: 0x10 is 16, 0x11 is 17, 0x12 is 18 and 0x13 is
-        /// 19. They carry on from 15 and end at 20.
-        /// </summary>
-        [DispId(0x10), MethodImpl(MethodImplOptions.InternalCall)]
+        [DispId(16), MethodImpl(MethodImplOptions.InternalCall)]
         public virtual extern ISharedBrokerErrorCode GetActiveBrokerConnectionIndexFromUniqueClientId([In] int UniqueClientId, out int connectionIndex);
         /// <summary>
         /// The rpc history is looked up by the uniqueRpcId that BrokerCall returns or that
         /// OnRpcCallRecorded reports. The start time comes back as a double, not as a DateTime.
         /// </summary>
-        [MethodImpl(MethodImplOptions.InternalCall), DispId(0x11)]
+        [MethodImpl(MethodImplOptions.InternalCall), DispId(17)]
         public virtual extern ISharedBrokerErrorCode GetRpcCallFromHistory([In] int uniqueRpcId, out int UniqueClientId, [MarshalAs(UnmanagedType.BStr)] out string brokerContext, [MarshalAs(UnmanagedType.BStr)] out string RpcName, [MarshalAs(UnmanagedType.BStr)] out string RpcParams, [MarshalAs(UnmanagedType.BStr)] out string rpcResult, out double rpcStartDateTime, out int rpcDuration);
-        [MethodImpl(MethodImplOptions.InternalCall), DispId(0x12)]
+        [MethodImpl(MethodImplOptions.InternalCall), DispId(18)]
         public virtual extern ISharedBrokerErrorCode GetRpcCallFromHistoryIndex([In] int UniqueClientId, [In] int rpcCallIndex, out int uniqueRpcId, [MarshalAs(UnmanagedType.BStr)] out string brokerContext, [MarshalAs(UnmanagedType.BStr)] out string RpcName, [MarshalAs(UnmanagedType.BStr)] out string RpcParams, [MarshalAs(UnmanagedType.BStr)] out string rpcResult, out double rpcStartDateTime, out int rpcDuration);
-        [MethodImpl(MethodImplOptions.InternalCall), DispId(0x13)]
+        [MethodImpl(MethodImplOptions.InternalCall), DispId(19)]
         public virtual extern ISharedBrokerErrorCode GetRpcClientIdFromHistory([In] int uniqueRpcId, out int UniqueClientId, [MarshalAs(UnmanagedType.BStr)] out string ClientName);
         [MethodImpl(MethodImplOptions.InternalCall), DispId(20)]
         public virtual extern ISharedBrokerErrorCode GetConnectedClientCount(out int connectedClientCount);
