@@ -38,7 +38,7 @@ namespace RPCSharedBrokerSessionMgr2 {
             // If the container has no such connection point this throws, leaving m_ConnectionPoint
             // null, so the next add calls Init again.
             m_ConnectionPointContainer.FindConnectionPoint(ref g, out pICP);
-            m_ConnectionPoint = (System.Runtime.InteropServices.ComTypes.IConnectionPoint)pICP;
+            m_ConnectionPoint = pICP;
             // The list is created only after the connection point is found, so a null list means
             // nothing is advised.
             m_aEventSinkHelpers = new ArrayList();
@@ -56,13 +56,10 @@ namespace RPCSharedBrokerSessionMgr2 {
                     // the same handler twice creates two sinks, and each remove detaches only one
                     // of them.
                     ISharedBrokerEvents_SinkHelper eventSinkHelper = new ISharedBrokerEvents_SinkHelper();
-                    int cookie;
                     // If Advise throws, the helper is never added to the list, so nothing is left
-                    // to unadvise for it.
-                    m_ConnectionPoint.Advise(eventSinkHelper, out cookie);
-                    // The cookie must be kept on the helper because Unadvise needs it to detach
-                    // this exact sink.
-                    eventSinkHelper.m_dwCookie = cookie;
+                    // to unadvise for it. The cookie is kept on the helper because Unadvise needs
+                    // it to detach this exact sink.
+                    m_ConnectionPoint.Advise(eventSinkHelper, out eventSinkHelper.m_dwCookie);
                     // Only this delegate field is set, so remove for any other event never matches
                     // this helper.
                     eventSinkHelper.m_OnLogoutDelegate = value;
@@ -112,9 +109,7 @@ namespace RPCSharedBrokerSessionMgr2 {
                         Init();
                     }
                     ISharedBrokerEvents_SinkHelper eventSinkHelper = new ISharedBrokerEvents_SinkHelper();
-                    int cookie;
-                    m_ConnectionPoint.Advise(eventSinkHelper, out cookie);
-                    eventSinkHelper.m_dwCookie = cookie;
+                    m_ConnectionPoint.Advise(eventSinkHelper, out eventSinkHelper.m_dwCookie);
                     eventSinkHelper.m_OnRpcCallRecordedDelegate = value;
                     m_aEventSinkHelpers.Add(eventSinkHelper);
                 }
@@ -150,9 +145,7 @@ namespace RPCSharedBrokerSessionMgr2 {
                         Init();
                     }
                     ISharedBrokerEvents_SinkHelper eventSinkHelper = new ISharedBrokerEvents_SinkHelper();
-                    int cookie;
-                    m_ConnectionPoint.Advise(eventSinkHelper, out cookie);
-                    eventSinkHelper.m_dwCookie = cookie;
+                    m_ConnectionPoint.Advise(eventSinkHelper, out eventSinkHelper.m_dwCookie);
                     eventSinkHelper.m_OnClientConnectDelegate = value;
                     m_aEventSinkHelpers.Add(eventSinkHelper);
                 }
@@ -188,9 +181,7 @@ namespace RPCSharedBrokerSessionMgr2 {
                         Init();
                     }
                     ISharedBrokerEvents_SinkHelper eventSinkHelper = new ISharedBrokerEvents_SinkHelper();
-                    int cookie;
-                    m_ConnectionPoint.Advise(eventSinkHelper, out cookie);
-                    eventSinkHelper.m_dwCookie = cookie;
+                    m_ConnectionPoint.Advise(eventSinkHelper, out eventSinkHelper.m_dwCookie);
                     eventSinkHelper.m_OnClientDisconnectDelegate = value;
                     m_aEventSinkHelpers.Add(eventSinkHelper);
                 }
@@ -226,9 +217,7 @@ namespace RPCSharedBrokerSessionMgr2 {
                         Init();
                     }
                     ISharedBrokerEvents_SinkHelper eventSinkHelper = new ISharedBrokerEvents_SinkHelper();
-                    int cookie;
-                    m_ConnectionPoint.Advise(eventSinkHelper, out cookie);
-                    eventSinkHelper.m_dwCookie = cookie;
+                    m_ConnectionPoint.Advise(eventSinkHelper, out eventSinkHelper.m_dwCookie);
                     eventSinkHelper.m_OnContextChangedDelegate = value;
                     m_aEventSinkHelpers.Add(eventSinkHelper);
                 }
@@ -264,9 +253,7 @@ namespace RPCSharedBrokerSessionMgr2 {
                         Init();
                     }
                     ISharedBrokerEvents_SinkHelper eventSinkHelper = new ISharedBrokerEvents_SinkHelper();
-                    int cookie;
-                    m_ConnectionPoint.Advise(eventSinkHelper, out cookie);
-                    eventSinkHelper.m_dwCookie = cookie;
+                    m_ConnectionPoint.Advise(eventSinkHelper, out eventSinkHelper.m_dwCookie);
                     eventSinkHelper.m_OnRPCBFailureDelegate = value;
                     m_aEventSinkHelpers.Add(eventSinkHelper);
                 }
@@ -302,9 +289,7 @@ namespace RPCSharedBrokerSessionMgr2 {
                         Init();
                     }
                     ISharedBrokerEvents_SinkHelper eventSinkHelper = new ISharedBrokerEvents_SinkHelper();
-                    int cookie;
-                    m_ConnectionPoint.Advise(eventSinkHelper, out cookie);
-                    eventSinkHelper.m_dwCookie = cookie;
+                    m_ConnectionPoint.Advise(eventSinkHelper, out eventSinkHelper.m_dwCookie);
                     eventSinkHelper.m_OnLoginErrorDelegate = value;
                     m_aEventSinkHelpers.Add(eventSinkHelper);
                 }
@@ -340,9 +325,7 @@ namespace RPCSharedBrokerSessionMgr2 {
                         Init();
                     }
                     ISharedBrokerEvents_SinkHelper eventSinkHelper = new ISharedBrokerEvents_SinkHelper();
-                    int cookie;
-                    m_ConnectionPoint.Advise(eventSinkHelper, out cookie);
-                    eventSinkHelper.m_dwCookie = cookie;
+                    m_ConnectionPoint.Advise(eventSinkHelper, out eventSinkHelper.m_dwCookie);
                     eventSinkHelper.m_OnConnectionDroppedDelegate = value;
                     m_aEventSinkHelpers.Add(eventSinkHelper);
                 }
