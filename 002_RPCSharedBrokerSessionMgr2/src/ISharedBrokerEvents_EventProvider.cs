@@ -33,11 +33,11 @@ namespace RPCSharedBrokerSessionMgr2 {
         /// </summary>
         void Init() {
             System.Runtime.InteropServices.ComTypes.IConnectionPoint pICP = null;
-            System.Guid g = new System.Guid(new byte[] {0xED, 0xBF, 0x74, 0x46, 0xD6, 0x16,
+            System.Guid iid = new System.Guid(new byte[] {0xED, 0xBF, 0x74, 0x46, 0xD6, 0x16,
                 0x0F, 0x47, 0x95, 0x59, 0xD8, 0x1A, 0x7E, 0x08, 0x94, 0x7C});
             // If the container has no such connection point this throws, leaving m_ConnectionPoint
             // null, so the next add calls Init again.
-            m_ConnectionPointContainer.FindConnectionPoint(ref g, out pICP);
+            m_ConnectionPointContainer.FindConnectionPoint(ref iid, out pICP);
             m_ConnectionPoint = pICP;
             // The list is created only after the connection point is found, so a null list means
             // nothing is advised.
