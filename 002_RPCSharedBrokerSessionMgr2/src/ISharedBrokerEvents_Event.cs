@@ -3,7 +3,7 @@ namespace RPCSharedBrokerSessionMgr2 {
 
     /// <summary>
     /// Container class for event. Users need to hook events on implementation class of this interface
-    /// to received events from the implementing COM object.
+    /// to receive events from the implementing COM object.
     /// </summary>
     [ComVisible(false), InterfaceType(ComInterfaceType.InterfaceIsIUnknown), TypeLibType(TypeLibTypeFlags.FHidden), ComEventInterface(typeof(ISharedBrokerEvents), typeof(ISharedBrokerEvents_EventProvider))]
     public interface ISharedBrokerEvents_Event {

@@ -4,7 +4,7 @@ namespace RPCSharedBrokerSessionMgr2 {
     using System.Collections;
 
     /// <summary>
-    /// Provides the implementitation of the connection point container pattern from the implementing class to the consumers.
+    /// Provides the implementation of the connection point container pattern from the implementing class to the consumers.
     /// </summary>
     [ComVisible(false), TypeLibType(TypeLibTypeFlags.FHidden)]
     internal sealed partial class ISharedBrokerEvents_EventProvider : ISharedBrokerEvents_Event, IDisposable {
